@@ -1,0 +1,9 @@
+using System;
+
+namespace TSBClasses
+{
+    public class ClientFailureEvent : EventArgs
+    {
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace TSBClasses
+{
+    [Serializable]
+    public class CryptoWrapper
+    {
+        public string Data { get; set; }
+    }
+}
