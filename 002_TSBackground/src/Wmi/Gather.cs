@@ -342,7 +342,7 @@ namespace TSBackground.Wmi
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT TotalPhysicalMemory FROM Win32_ComputerSystem");
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
-                    CustomVars.Add("Memory", (Convert.ToInt64(queryObj["TotalPhysicalMemory"].ToString()) * 1024 * 1024).ToString());
+                    CustomVars.Add("Memory", (Convert.ToInt64(queryObj["TotalPhysicalMemory"].ToString()) / 1024 / 1024).ToString());
                     // Only the first returned instance is used.
                     break;
                 }

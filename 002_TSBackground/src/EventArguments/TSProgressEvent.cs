@@ -1,0 +1,9 @@
+using System;
+
+namespace TSBackground.EventArguments
+{
+    public class TSProgressEvent : EventArgs
+    {
+        public string ProgressText { get; set; }
+    }
+}
