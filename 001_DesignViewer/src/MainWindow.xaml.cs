@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Markup;
-using DesignViewer.Common;
+using TSBackground.Common;
 using System.IO;
 
 namespace DesignViewer
