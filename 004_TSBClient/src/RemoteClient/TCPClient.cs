@@ -63,7 +63,7 @@ namespace TSBClient.RemoteClient
         {
             return new TSBCommand()
             {
-                CmdType = CommandType.Run,
+                CmdType = CommandType.RunCommand,
                 RunCmd = cmd,
                 Auth = _authenticator
             };
