@@ -142,42 +142,40 @@ namespace TSBClient.RemoteClient
                     {
                         csp.Key = _key;
                         csp.IV = _iv;
-                        using (ICryptoTransform ctE = csp.CreateEncryptor(csp.Key, csp.IV))
+                        using (NetworkStream ns = _tcpclient.GetStream())
                         {
-
-                            using (NetworkStream ns = _tcpclient.GetStream())
+                            BinaryFormatter bf = new BinaryFormatter();
+                            while (_tcpclient.Connected)
                             {
-                                BinaryFormatter bf = new BinaryFormatter();
-                                while (_tcpclient.Connected)
-                                {
 
-                                    try
+                                try
+                                {
+                                    // Get next command
+                                    TSBCommand cmd = Commands.Take();
+                                    byte[] buffer = null;
+                                    using (MemoryStream mStreamE = new MemoryStream())
                                     {
-                                        // Get next command
-                                        TSBCommand cmd = Commands.Take();
-                                        byte[] buffer = null;
-                                        using (MemoryStream mStreamE = new MemoryStream())
+                                        // A new encryptor for each command: not every runtime resets a transform after its final block.
+                                        using (ICryptoTransform ctE = csp.CreateEncryptor(csp.Key, csp.IV))
+                                        using (CryptoStream cStreamE = new CryptoStream(mStreamE, ctE, CryptoStreamMode.Write))
                                         {
-                                            using (CryptoStream cStreamE = new CryptoStream(mStreamE, ctE, CryptoStreamMode.Write))
-                                            {
-                                                bf.Serialize(cStreamE, cmd);
-                                            }
-                                            buffer = mStreamE.ToArray();
+                                            bf.Serialize(cStreamE, cmd);
                                         }
-                                        CryptoWrapper wrapper = new CryptoWrapper()
-                                        {
-                                            Data = Convert.ToBase64String(buffer)
-                                        };
-                                        bf.Serialize(ns, wrapper);
+                                        buffer = mStreamE.ToArray();
                                     }
-                                    catch (Exception ex)
+                                    CryptoWrapper wrapper = new CryptoWrapper()
                                     {
-                                        ClientFailed(this, new ClientFailureEvent() { Message = ex.Message });
-                                    }
+                                        Data = Convert.ToBase64String(buffer)
+                                    };
+                                    bf.Serialize(ns, wrapper);
+                                }
+                                catch (Exception ex)
+                                {
+                                    ClientFailed(this, new ClientFailureEvent() { Message = ex.Message });
                                 }
                             }
-                            ClientFailed(this, new ClientFailureEvent());
                         }
+                        ClientFailed(this, new ClientFailureEvent());
                     }
                 }
                 catch
