@@ -17,7 +17,6 @@ namespace TSBackground.Windows
         public AuthBox()
         {
             InitializeComponent();
-            TbLogonDomain.Focus();
         }
 
         private void BtOk_Click(object sender, RoutedEventArgs e)
