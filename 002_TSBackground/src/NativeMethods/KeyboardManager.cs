@@ -90,16 +90,9 @@ namespace TSBackground.NativeMethods
 
                 if (key.VkCode == _vkF8 && (wParam.ToInt32() == _wmKeyDown || wParam.ToInt32() == _wmSysKeyDown))
                 {
-                    // Raised after the hook returns, so a dialog opened by a handler does not hold
-                    // up the hook.
-                    if (_context != null)
-                    {
-                        _context.Post(state => F8Pressed?.Invoke(null, new FKeyPressesArg()), null);
-                    }
-                    else
-                    {
-                        F8Pressed?.Invoke(null, new FKeyPressesArg());
-                    }
+                    // Raised on the UI thread after the hook returns, so a dialog opened by a handler
+                    // does not hold up the hook.
+                    _context.Post(state => F8Pressed?.Invoke(null, new FKeyPressesArg()), null);
                 }
             }
 
