@@ -1,6 +1,7 @@
 using System;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -87,8 +88,18 @@ namespace TSBClient
             }
         }
 
+        /// <summary>
+        /// The first failure of the current client ends its session; later failures of that client are dropped.
+        /// </summary>
         private void Client_ClientFailed(object sender, ClientFailureEvent e)
         {
+            var client = (TCPClient)sender;
+            if (Interlocked.CompareExchange(ref _client, null, client) != client)
+            {
+                return;
+            }
+
+            client.Disconnect();
             ShowStatus(string.IsNullOrEmpty(e.Message) ? "The connection was closed." : e.Message);
         }
 

@@ -56,6 +56,8 @@ namespace TSBackground.Tests
                 Assert.Equal(MouseEventType.MouseLeftDown, mouse.MouseEvent.MouseEventType);
                 Assert.Equal(0.5, mouse.MouseEvent.XPos);
                 Assert.Equal(0.25, mouse.MouseEvent.YPos);
+                Assert.True(shots.TryTake(out ShotData second, _timeout));
+                Assert.Equal(second.Width, second.Image.Width);
             }
             finally
             {

@@ -93,36 +93,35 @@ namespace TSBClient.RemoteClient
                     {
                         csp.Key = _key;
                         csp.IV = _iv;
-                        using (ICryptoTransform ctD = csp.CreateDecryptor(csp.Key, csp.IV))
+                        BinaryFormatter bf = new BinaryFormatter();
+                        using (NetworkStream ns = _tcpclient.GetStream())
                         {
-                            BinaryFormatter bf = new BinaryFormatter();
-                            using (NetworkStream ns = _tcpclient.GetStream())
+                            while (_tcpclient.Connected)
                             {
-                                while (_tcpclient.Connected)
+                                try
                                 {
-                                    try
-                                    {
 
-                                        // Read
-                                        CryptoWrapper wrapper = bf.Deserialize(ns) as CryptoWrapper;
-                                        byte[] buffer = Convert.FromBase64String(wrapper.Data);
-                                        using (MemoryStream mstreamD = new MemoryStream(buffer))
+                                    // Read
+                                    CryptoWrapper wrapper = bf.Deserialize(ns) as CryptoWrapper;
+                                    byte[] buffer = Convert.FromBase64String(wrapper.Data);
+                                    using (MemoryStream mstreamD = new MemoryStream(buffer))
+                                    {
+                                        // A new decryptor for each shot: not every runtime resets a transform after its final block.
+                                        using (ICryptoTransform ctD = csp.CreateDecryptor(csp.Key, csp.IV))
+                                        using (CryptoStream cstreamD = new CryptoStream(mstreamD, ctD, CryptoStreamMode.Read))
                                         {
-                                            using (CryptoStream cstreamD = new CryptoStream(mstreamD, ctD, CryptoStreamMode.Read))
-                                            {
-                                                ShotData shot = bf.Deserialize(cstreamD) as ShotData;
-                                                NewShot(this, new ShotEvent() { Shot = shot });
-                                                _running = true;
-                                            }
+                                            ShotData shot = bf.Deserialize(cstreamD) as ShotData;
+                                            NewShot(this, new ShotEvent() { Shot = shot });
+                                            _running = true;
                                         }
                                     }
-                                    catch (Exception ex)
-                                    {
-                                        ClientFailed(this, new ClientFailureEvent() { Message = ex.Message });
-                                    }
                                 }
-                                ClientFailed(this, new ClientFailureEvent());
+                                catch (Exception ex)
+                                {
+                                    ClientFailed(this, new ClientFailureEvent() { Message = ex.Message });
+                                }
                             }
+                            ClientFailed(this, new ClientFailureEvent());
                         }
                     }
                 }
