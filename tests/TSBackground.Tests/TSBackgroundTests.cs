@@ -38,7 +38,7 @@ namespace TSBackground.Tests
             Global.TSVariables["_SMSTSLogPath"] = logFolder;
             Logger.Log(new LogObject { Message = "third", LogLevel = LogType.Error });
 
-            string[] lines = WaitForLines(logFile, 3);
+            string[] lines = WaitForLog(logFile);
             Assert.Equal(3, lines.Length);
             Assert.StartsWith("<![LOG[first]LOG]!><time=\"", lines[0]);
             Assert.Contains("type=\"1\"", lines[0]);
@@ -49,15 +49,24 @@ namespace TSBackground.Tests
             Assert.Contains("type=\"3\"", lines[2]);
         }
 
-        private static string[] WaitForLines(string logFile, int count)
+        /// <summary>
+        /// Mono refuses the logger's append while another handle has the file open, so the file is only
+        /// read once its size has stopped growing.
+        /// </summary>
+        private static string[] WaitForLog(string logFile)
         {
-            string[] lines = new string[0];
-            for (int i = 0; i < 50 && lines.Length < count; i++)
+            long length = -1;
+            for (int i = 0; i < 50; i++)
             {
                 Thread.Sleep(100);
-                lines = File.Exists(logFile) ? File.ReadAllLines(logFile) : new string[0];
+                long current = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+                if (current > 0 && current == length)
+                {
+                    break;
+                }
+                length = current;
             }
-            return lines;
+            return File.Exists(logFile) ? File.ReadAllLines(logFile) : new string[0];
         }
     }
 
