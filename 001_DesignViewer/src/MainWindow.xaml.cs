@@ -223,8 +223,8 @@ namespace DesignViewer
             _variables.Add("TSBCurrentAction", 45);
             _variables.Add("TSBFinalAction", 212);            
 
-            // A colour string BrushConverter cannot parse silently skips every setting after it.
-            // In that case the progress bar colour variables may never be added.
+            // A colour string BrushConverter cannot parse is reported and skips every setting after
+            // it. In that case the progress bar colour variables may never be added.
             try
             {
                 if (Global.Conf.ContainsKey("ProgressUIBackColor"))
@@ -265,7 +265,7 @@ namespace DesignViewer
                 }
                 else
                 {
-                    _variables.Add("TSBProgressBarBackColor", Colors.WhiteSmoke);
+                    _variables.Add("TSBProgressBarBackColor", Brushes.WhiteSmoke);
                 }
                 if (Global.Conf.ContainsKey("ProgressBarForeColor"))
                 {
@@ -274,10 +274,13 @@ namespace DesignViewer
                 }
                 else
                 {
-                    _variables.Add("TSBProgressBarForeColor", Colors.Aquamarine);
+                    _variables.Add("TSBProgressBarForeColor", Brushes.Aquamarine);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("[ERROR] Failed to load colours, Exception: " + ex.Message);
+            }
 
             this.DataContext = _variables;
         }
@@ -287,9 +290,9 @@ namespace DesignViewer
             if (sender is CheckBox)
             {
                 CheckBox box = sender as CheckBox;
-                if (_gridlist.Contains(box.Content.ToString()))
+                if (_gridlist.Split(',').Contains(box.Content.ToString()))
                 {
-                    _gridlist = _gridlist.Replace(box.Content.ToString(), string.Empty);
+                    _gridlist = string.Join(",", _gridlist.Split(',').Where(name => !name.Equals(box.Content.ToString())));
                     ShowGrids(_gridlist);
                 }
 
@@ -301,7 +304,7 @@ namespace DesignViewer
             if (sender is CheckBox)
             {
                 CheckBox box = sender as CheckBox;
-                if (!_gridlist.Contains(box.Content.ToString()))
+                if (!_gridlist.Split(',').Contains(box.Content.ToString()))
                 {
                     // Each checked name is stored followed by a comma.
                     _gridlist = _gridlist + box.Content.ToString() + ",";
@@ -316,9 +319,9 @@ namespace DesignViewer
             grids = grids.TrimEnd(',');
             foreach (string name in _namedGrids.Keys)
             {
-                // A grid is visible when its name occurs anywhere in the comma list, and every
-                // other grid is hidden. Checking "Progress" gives the list "Progress,".
-                _namedGrids[name].Visibility = (grids.Contains(name)) ? Visibility.Visible : Visibility.Hidden;
+                // A grid is visible when its name is an entry of the comma list, and every other
+                // grid is hidden. Checking "Progress" gives the list "Progress,".
+                _namedGrids[name].Visibility = (grids.Split(',').Contains(name)) ? Visibility.Visible : Visibility.Hidden;
             }
         }
 

@@ -282,7 +282,7 @@ namespace TSBackground
                 }
                 else
                 {
-                    Global.TSVariables.Add("TSBProgressBarBackColor", Colors.WhiteSmoke);
+                    Global.TSVariables.Add("TSBProgressBarBackColor", Brushes.WhiteSmoke);
                 }
 
                 if (Global.Conf.ContainsKey("ProgressBarForeColor"))
@@ -293,7 +293,7 @@ namespace TSBackground
                 }
                 else
                 {
-                    Global.TSVariables.Add("TSBProgressBarForeColor", Colors.Aquamarine);
+                    Global.TSVariables.Add("TSBProgressBarForeColor", Brushes.Aquamarine);
                 }
 
                 if (Global.Conf.ContainsKey("WaitSpinnerColor"))
@@ -766,29 +766,38 @@ namespace TSBackground
             // Key and IV should match those used to encrypt data
             MakeKeyAndIV(passwordBox.Password);
 
-            using (var cryptoProvider = new AesCryptoServiceProvider())
+            try
             {
-                using (var decryptor = cryptoProvider.CreateDecryptor(_key, _iv))
+                using (var cryptoProvider = new AesCryptoServiceProvider())
                 {
-                    // The configured DebugPassword must be Base64, or FromBase64String throws.
-                    using (var encryptedStream = new MemoryStream(Convert.FromBase64String(encryptedText)))
+                    using (var decryptor = cryptoProvider.CreateDecryptor(_key, _iv))
                     {
-                        using (var decryptStream = new CryptoStream(encryptedStream, decryptor, CryptoStreamMode.Read))
+                        // The configured DebugPassword must be Base64, or FromBase64String throws.
+                        using (var encryptedStream = new MemoryStream(Convert.FromBase64String(encryptedText)))
                         {
-                            var decryptedStream = new List<byte>();
-                            int nextByte;
-                            do
+                            using (var decryptStream = new CryptoStream(encryptedStream, decryptor, CryptoStreamMode.Read))
                             {
-                                nextByte = decryptStream.ReadByte();
-                                if (nextByte != -1) decryptedStream.Add(Convert.ToByte(nextByte));
-                            } while (nextByte != -1);
+                                var decryptedStream = new List<byte>();
+                                int nextByte;
+                                do
+                                {
+                                    nextByte = decryptStream.ReadByte();
+                                    if (nextByte != -1) decryptedStream.Add(Convert.ToByte(nextByte));
+                                } while (nextByte != -1);
 
-                            // The plaintext is read as UTF-16, so the encrypting side must use the
-                            // same encoding.
-                            return Encoding.Unicode.GetString(decryptedStream.ToArray());
+                                // The plaintext is read as UTF-16, so the encrypting side must use the
+                                // same encoding.
+                                return Encoding.Unicode.GetString(decryptedStream.ToArray());
+                            }
                         }
                     }
                 }
+            }
+            catch (CryptographicException)
+            {
+                // A wrong password gives a wrong key, whose decryption fails its padding check;
+                // null matches no typed password.
+                return null;
             }
         }
 

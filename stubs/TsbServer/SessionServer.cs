@@ -9,6 +9,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using TSBClasses;
+using TSBClasses.CustomSerializer;
 
 namespace TsbServer
 {
@@ -73,7 +74,12 @@ namespace TsbServer
         /// </summary>
         private void Serve(TcpClient client)
         {
-            var formatter = new BinaryFormatter();
+            // Only the wrapper and the command it carries are read from the network.
+            var formatter = new BinaryFormatter
+            {
+                Binder = new SessionBinder(typeof(CryptoWrapper), typeof(TSBCommand), typeof(CommandType), typeof(MouseEvent), typeof(MouseEventType),
+                    typeof(TextMessage), typeof(ButtonCommand), typeof(RunCommand))
+            };
             using (client)
             using (NetworkStream stream = client.GetStream())
             {

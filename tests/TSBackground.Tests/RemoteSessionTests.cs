@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using TSBClasses;
 using TSBClient.RemoteClient;
@@ -81,6 +84,32 @@ namespace TSBackground.Tests
             finally
             {
                 client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AnswerOfAnotherTypeIsRefusedBeforeItIsBuilt()
+        {
+            var peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            var client = new TCPClient(_authenticator);
+            var failures = new BlockingCollection<string>();
+            client.ClientFailed += (sender, e) => failures.Add(e.Message);
+            client.NewShot += (sender, e) => { };
+            client.Connect("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port);
+            try
+            {
+                using (TcpClient answer = peer.AcceptTcpClient())
+                {
+                    new BinaryFormatter().Serialize(answer.GetStream(), new TSBCommand());
+                    Assert.True(failures.TryTake(out string message, _timeout));
+                    Assert.Contains("TSBClasses.TSBCommand", message);
+                }
+            }
+            finally
+            {
+                client.Disconnect();
+                peer.Stop();
             }
         }
     }

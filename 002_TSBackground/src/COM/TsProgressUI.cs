@@ -78,12 +78,13 @@ namespace TSBackground.COM
             // Formats the GUID with braces, matching the CLSID key name.
             string curId = "{" + guidAttribute.Value + "}";
 
-            RegistryKey localServer = Registry.ClassesRoot.CreateSubKey(
-                string.Format(@"CLSID\{0}\LocalServer32", curId));
-
-            // Records the module path under LocalServer32 so the class can be activated out of
-            // process.
-            localServer.SetValue("1", t.Module.FullyQualifiedName);
+            using (RegistryKey localServer = Registry.ClassesRoot.CreateSubKey(
+                string.Format(@"CLSID\{0}\LocalServer32", curId)))
+            {
+                // Records the module path as the default value of LocalServer32 so the class can be
+                // activated out of process.
+                localServer.SetValue(string.Empty, t.Module.FullyQualifiedName);
+            }
         }
 
         [ComUnregisterFunction()]
@@ -97,10 +98,11 @@ namespace TSBackground.COM
 
             // Opens the key with CreateSubKey, which creates it if it is missing, before the value
             // is deleted.
-            RegistryKey localServer = Registry.ClassesRoot.CreateSubKey(
-                string.Format(@"CLSID\{0}\LocalServer32", curId));
-
-            localServer.DeleteValue("1");
+            using (RegistryKey localServer = Registry.ClassesRoot.CreateSubKey(
+                string.Format(@"CLSID\{0}\LocalServer32", curId)))
+            {
+                localServer.DeleteValue(string.Empty);
+            }
         }
 
         [ComVisible(true)]

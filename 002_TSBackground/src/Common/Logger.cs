@@ -57,19 +57,16 @@ namespace TSBackground.Common
                             }
                             else
                             {
-                                if (_logList.Count() > 0)
+                                // The current entry is buffered after the held ones, and they are
+                                // flushed in order so the file stays in chronological order. Each
+                                // leaves the buffer once it is written, so a failed append keeps it
+                                // and those after it for the next entry, and writes nothing twice.
+                                _logList.Add(obj);
+                                while (_logList.Count() > 0)
                                 {
-                                    // Buffered entries are flushed before the current one so the
-                                    // file stays in chronological order.
-                                    foreach (LogObject log in _logList)
-                                    {
-                                        WriteLog(log);
-                                    }
-
-                                    _logList.Clear();
+                                    WriteLog(_logList[0]);
+                                    _logList.RemoveAt(0);
                                 }
-
-                                WriteLog(obj);
                             }
                         }
                         catch { }

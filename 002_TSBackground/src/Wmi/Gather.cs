@@ -11,7 +11,8 @@ namespace TSBackground.Wmi
     {
         /// <summary>
         /// Each key is added once through Dictionary.Add, which throws on a repeat; the calling
-        /// method's catch then logs it and skips that method's remaining keys.
+        /// method's catch then logs it and skips that method's remaining keys. The keys that come
+        /// from several adapters, chassis types or batteries are set through the indexer instead.
         /// </summary>
         private Dictionary<string, string> CustomVars = new Dictionary<string, string>();
 
@@ -205,11 +206,12 @@ namespace TSBackground.Wmi
                     {
                         if (address.IndexOf('.') > 0 && !address.StartsWith("169.254") && !address.Equals("0.0.0.0"))
                         {
-                            CustomVars.Add("IPAddress", address);
+                            CustomVars["IPAddress"] = address;
                             break;
                         }
                     }
-                    foreach (var gateway in (string[])queryObj["DefaultIPGateway"])
+                    // An adapter without a gateway has no list.
+                    foreach (var gateway in (string[])queryObj["DefaultIPGateway"] ?? new string[0])
                     {
                         // Only the first IPv4 gateway per adapter is taken.
                         if (gateway.IndexOf('.') > 0)
@@ -217,6 +219,12 @@ namespace TSBackground.Wmi
                             CustomVars.Add("DefaultGateway", gateway);
                             break;
                         }
+                    }
+                    // The first adapter with an IPv4 gateway gives both values; until then each
+                    // adapter's address replaces the one before.
+                    if (CustomVars.ContainsKey("DefaultGateway"))
+                    {
+                        break;
                     }
                 }
             }
@@ -267,33 +275,36 @@ namespace TSBackground.Wmi
                 {
                     CustomVars.Add("SMBIOSAssetTag", queryObj["SMBIOSAssetTag"].ToString());
 
-                    // Every chassis type the enclosure reports is checked in turn. Desktop is
-                    // tested before laptop, and laptop before server.
+                    // Every chassis type the enclosure reports is checked in turn, until one is in a
+                    // list. Desktop is tested before laptop, and laptop before server.
                     foreach (UInt16 chassisType in (UInt16[])queryObj["ChassisTypes"])
                     {
                         if (desktopChassisTypes.Contains(Convert.ToUInt32(chassisType)))
                         {
-                            CustomVars.Add("IsDesktop", "True");
-                            CustomVars.Add("IsLaptop", "False");
-                            CustomVars.Add("IsServer", "False");
+                            CustomVars["IsDesktop"] = "True";
+                            CustomVars["IsLaptop"] = "False";
+                            CustomVars["IsServer"] = "False";
+                            break;
                         }
                         else if (laptopChassisTypes.Contains(Convert.ToUInt32(chassisType)))
                         {
-                            CustomVars.Add("IsLaptop", "True");
-                            CustomVars.Add("IsDesktop", "False");
-                            CustomVars.Add("IsServer", "False");
+                            CustomVars["IsLaptop"] = "True";
+                            CustomVars["IsDesktop"] = "False";
+                            CustomVars["IsServer"] = "False";
+                            break;
                         }
                         else if (serverChassisTypes.Contains(Convert.ToUInt32(chassisType)))
                         {
-                            CustomVars.Add("IsServer", "True");
-                            CustomVars.Add("IsLaptop", "False");
-                            CustomVars.Add("IsDesktop", "False");
+                            CustomVars["IsServer"] = "True";
+                            CustomVars["IsLaptop"] = "False";
+                            CustomVars["IsDesktop"] = "False";
+                            break;
                         }
                         else
                         {
-                            CustomVars.Add("IsServer", "False");
-                            CustomVars.Add("IsLaptop", "False");
-                            CustomVars.Add("IsDesktop", "False");
+                            CustomVars["IsServer"] = "False";
+                            CustomVars["IsLaptop"] = "False";
+                            CustomVars["IsDesktop"] = "False";
                         }
                     }
                 }
@@ -389,12 +400,13 @@ namespace TSBackground.Wmi
 
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
-                    CustomVars.Add("IsOnBattery", ((bool)queryObj["PowerOnline"]).ToString());
+                    // PowerOnline is true on mains power; every battery reports the same.
+                    CustomVars["IsOnBattery"] = (!(bool)queryObj["PowerOnline"]).ToString();
                 }
             }
             catch
             {
-                CustomVars.Add("IsOnBattery", "False");
+                CustomVars["IsOnBattery"] = "False";
             }
         }
 
@@ -412,9 +424,9 @@ namespace TSBackground.Wmi
                 foreach (ManagementBaseObject queryObj in searcher.Get())
                 {
                     var mObject = new ManagementObject("root\\cimv2\\Security\\MicrosoftVolumeEncryption", "Win32_EncryptableVolume.DeviceID='" + queryObj["DeviceID"] + "'", null);
-                    // Only volumes whose ProtectionStatus is 0 go on to the method and conversion
-                    // queries. Other volumes leave the "N/A" defaults in place.
-                    if (Convert.ToInt32(mObject["ProtectionStatus"].ToString().Trim()) == 0)
+                    // Volumes whose ProtectionStatus is 0 (off) or 1 (on) go on to the method and
+                    // conversion queries. A locked volume (2, unknown) leaves the "N/A" defaults in place.
+                    if (Convert.ToInt32(mObject["ProtectionStatus"].ToString().Trim()) <= 1)
                     {
                         //Get encryption method
                         ManagementBaseObject getEncryptionMethod = mObject.InvokeMethod("GetEncryptionMethod", null, null);

@@ -11,10 +11,11 @@ namespace TSBClasses.ADAuth
         public static bool AuthenticateServer(CredsData credsData)
         {
             bool SecureSocketLayer = false;
+            LdapConnection ldap = null;
 
             try
             {
-                var ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
+                ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
                 {
                     SessionOptions = { SecureSocketLayer = SecureSocketLayer },
                     AuthType = AuthType.Negotiate,
@@ -51,16 +52,21 @@ namespace TSBClasses.ADAuth
             catch
             {
             }
+            finally
+            {
+                ldap?.Dispose();
+            }
             return false;
         }
 
         public static bool AuthenticateClient(CredsData credsData)
         {
             bool SecureSocketLayer = false;
+            LdapConnection ldap = null;
 
             try
             {
-                var ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
+                ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
                 {
                     SessionOptions = { SecureSocketLayer = SecureSocketLayer },
                     AuthType = AuthType.Negotiate
@@ -95,6 +101,10 @@ namespace TSBClasses.ADAuth
             }
             catch
             {
+            }
+            finally
+            {
+                ldap?.Dispose();
             }
             return false;
         }

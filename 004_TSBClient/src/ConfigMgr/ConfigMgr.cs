@@ -40,6 +40,8 @@ namespace TSBClient.ConfigMgr
             }
             catch
             {
+                // A manager without a connection can run no query: the caller gets the connect error.
+                throw;
             }
         }
 

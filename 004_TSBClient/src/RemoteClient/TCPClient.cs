@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Drawing;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -7,6 +8,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using TSBClasses;
+using TSBClasses.CustomSerializer;
 
 namespace TSBClient.RemoteClient
 {
@@ -93,7 +95,8 @@ namespace TSBClient.RemoteClient
                     {
                         csp.Key = _key;
                         csp.IV = _iv;
-                        BinaryFormatter bf = new BinaryFormatter();
+                        // Only the wrapper and the shot it carries are read from the network.
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new SessionBinder(typeof(CryptoWrapper), typeof(ShotData), typeof(Bitmap)) };
                         using (NetworkStream ns = _tcpclient.GetStream())
                         {
                             while (_tcpclient.Connected)

@@ -38,11 +38,16 @@ namespace TSBClient.Windows
             {
                 _cm = new ConfigMgrManager(TbSiteServer.Text);
                 InfoGrid.ItemsSource = _cm.GetConnectionInfo();
-                _cm.Disconnect();
                 SaveSiteServerToReg();
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                _cm?.Disconnect();
+                _cm = null;
             }
             Cursor = curser;
         }
@@ -62,8 +67,10 @@ namespace TSBClient.Windows
         {
             try
             {
-                var reg = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Obnotro\\TSBackground", true);
-                reg.SetValue("SiteServer", TbSiteServer.Text);
+                using (var reg = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Obnotro\\TSBackground", true))
+                {
+                    reg.SetValue("SiteServer", TbSiteServer.Text);
+                }
             }
             catch
             {
@@ -73,11 +80,13 @@ namespace TSBClient.Windows
         {
             try
             {
-                var reg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Obnotro\\TSBackground", false);
-                object obj = reg.GetValue("SiteServer");
-                if (obj != null)
+                using (var reg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Obnotro\\TSBackground", false))
                 {
-                    TbSiteServer.Text = obj.ToString();
+                    object obj = reg.GetValue("SiteServer");
+                    if (obj != null)
+                    {
+                        TbSiteServer.Text = obj.ToString();
+                    }
                 }
             }
             catch
