@@ -143,7 +143,7 @@ namespace DesignViewer
             }
         }
 
-        private void BuldGridDictionary(FrameworkElement element)
+        private void BuildGridDictionary(FrameworkElement element)
         {
             if (element is Grid)
             {
@@ -159,7 +159,7 @@ namespace DesignViewer
                 // panel type is never found, and non-Grid children are simply ignored.
                 foreach (object child in grid.Children)
                 {
-                    BuldGridDictionary(child as FrameworkElement);
+                    BuildGridDictionary(child as FrameworkElement);
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace DesignViewer
 
             FrameworkElement loadedGrid = System.Windows.LogicalTreeHelper.FindLogicalNode(MainGrid, "LayoutGrid") as FrameworkElement;
 
-            BuldGridDictionary(loadedGrid);
+            BuildGridDictionary(loadedGrid);
             CheckBox progressbox = new CheckBox()
             {
                 Content = "Progress",
@@ -230,13 +230,13 @@ namespace DesignViewer
                 if (Global.Conf.ContainsKey("ProgressUIBackColor"))
                 {
                     SolidColorBrush color = (SolidColorBrush)new BrushConverter().ConvertFromString(Global.Conf["ProgressUIBackColor"]);
-                    CirceBigDecoration.SegmentColor = color;
+                    CircleBigDecoration.SegmentColor = color;
 
                 }
                 if (Global.Conf.ContainsKey("ProgressUIForeColor"))
                 {
                     SolidColorBrush color = (SolidColorBrush)new BrushConverter().ConvertFromString(Global.Conf["ProgressUIForeColor"]);
-                    CirceBigProgress.SegmentColor = color;
+                    CircleBigProgress.SegmentColor = color;
                 }
                 if (Global.Conf.ContainsKey("ProgressUITextColor"))
                 {
@@ -246,7 +246,7 @@ namespace DesignViewer
                 if (Global.Conf.ContainsKey("ActivityIndicatorBackColor"))
                 {
                     SolidColorBrush color = (SolidColorBrush)new BrushConverter().ConvertFromString(Global.Conf["ActivityIndicatorBackColor"]);
-                    CirceSmallDecoration.SegmentColor = color;
+                    CircleSmallDecoration.SegmentColor = color;
                 }
                 if (Global.Conf.ContainsKey("ProgressTextColor"))
                 {

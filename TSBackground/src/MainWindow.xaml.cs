@@ -206,7 +206,7 @@ namespace TSBackground
                 {
                     // Variables are collected before parsing, so names in a file are monitored
                     // even when that file fails to load.
-                    GetAdditionanVariables(file);
+                    GetAdditionalVariables(file);
 
                     using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
@@ -233,52 +233,52 @@ namespace TSBackground
                     // BrushConverter yields a SolidColorBrush for colour text such as "Red" or
                     // "#FF0000". Text that is not a colour throws, and the catch skips every later
                     // setting.
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressUIBackColor"]);
-                    CirceBigDecoration.SegmentColor = convertFromString;
+                    CircleBigDecoration.SegmentColor = brush;
                 }
 
                 if (Global.Conf.ContainsKey("ProgressUIForeColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressUIForeColor"]);
-                    CirceBigProgress.SegmentColor = convertFromString;
+                    CircleBigProgress.SegmentColor = brush;
                 }
 
                 if (Global.Conf.ContainsKey("ProgressUITextColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressUITextColor"]);
-                    TbPercentage.Foreground = convertFromString;
+                    TbPercentage.Foreground = brush;
                 }
 
                 if (Global.Conf.ContainsKey("ActivityIndicatorBackColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ActivityIndicatorBackColor"]);
-                    CirceSmallDecoration.SegmentColor = convertFromString;
+                    CircleSmallDecoration.SegmentColor = brush;
                 }
 
                 if (Global.Conf.ContainsKey("ProgressTextColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressTextColor"]);
-                    ProgressText.Foreground = convertFromString;
+                    ProgressText.Foreground = brush;
                 }
 
                 if (Global.Conf.ContainsKey("SubProgressTextColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["SubProgressTextColor"]);
-                    SubProgressText.Foreground = convertFromString;
+                    SubProgressText.Foreground = brush;
                 }
 
                 if (Global.Conf.ContainsKey("ProgressBarBackColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressBarBackColor"]);
                     // Add throws on an existing key, so this must run once per TSVariables.
-                    Global.TSVariables.Add("TSBProgressBarBackColor", convertFromString);
+                    Global.TSVariables.Add("TSBProgressBarBackColor", brush);
                 }
                 else
                 {
@@ -287,9 +287,9 @@ namespace TSBackground
 
                 if (Global.Conf.ContainsKey("ProgressBarForeColor"))
                 {
-                    var convertFromString = (SolidColorBrush) new BrushConverter()
+                    var brush = (SolidColorBrush) new BrushConverter()
                         .ConvertFromString(Global.Conf["ProgressBarForeColor"]);
-                    Global.TSVariables.Add("TSBProgressBarForeColor", convertFromString);
+                    Global.TSVariables.Add("TSBProgressBarForeColor", brush);
                 }
                 else
                 {
@@ -316,13 +316,13 @@ namespace TSBackground
             DataContext = Global.TSVariables;
         }
 
-        private void GetAdditionanVariables(string file)
+        private void GetAdditionalVariables(string file)
         {
             // Captures the text inside every pair of square brackets in the file. "{Binding
             // [OSDComputerName]}" yields OSDComputerName.
             var regex = new Regex(@"\[([^]]*)\]");
-            var invars = File.ReadAllText(file);
-            var matches = regex.Matches(invars);
+            var text = File.ReadAllText(file);
+            var matches = regex.Matches(text);
             foreach (Match match in matches)
             {
                 try
@@ -345,7 +345,7 @@ namespace TSBackground
                 {
                     Logger.Log(new LogObject
                     {
-                        Message = "'GetAdditionanVariables' Exception: [" + ex.Message + "]",
+                        Message = "'GetAdditionalVariables' Exception: [" + ex.Message + "]",
                         LogLevel = LogType.Error
                     });
                 }
@@ -690,28 +690,28 @@ namespace TSBackground
             }
         }
 
-        private void BuldGridDictionary(FrameworkElement element)
+        private void BuildGridDictionary(FrameworkElement element)
         {
             try
             {
-                var nameMeAdvanced = element as Grid;
-                if (nameMeAdvanced != null)
+                var grid = element as Grid;
+                if (grid != null)
                 {
                     // LayoutGrid itself is not recorded. Only Grids reached through Grid children
                     // are collected; a Grid inside another panel type is not. A repeated name
                     // throws, and the catch stops that branch.
-                    if (!string.IsNullOrEmpty(nameMeAdvanced.Name) && !nameMeAdvanced.Name.Equals("LayoutGrid"))
-                        _namedGrids.Add(nameMeAdvanced.Name, nameMeAdvanced);
+                    if (!string.IsNullOrEmpty(grid.Name) && !grid.Name.Equals("LayoutGrid"))
+                        _namedGrids.Add(grid.Name, grid);
 
-                    foreach (var child in nameMeAdvanced.Children)
-                        BuldGridDictionary(child as FrameworkElement);
+                    foreach (var child in grid.Children)
+                        BuildGridDictionary(child as FrameworkElement);
                 }
             }
             catch (Exception ex)
             {
                 Logger.Log(new LogObject
                 {
-                    Message = "'BuldGridDictionary', Exception: '" + ex.Message + "' ",
+                    Message = "'BuildGridDictionary', Exception: '" + ex.Message + "' ",
                     LogLevel = LogType.Error
                 });
             }
@@ -740,7 +740,7 @@ namespace TSBackground
             {
                 var rootElement = LogicalTreeHelper.FindLogicalNode(MainGrid, "LayoutGrid") as FrameworkElement;
                 // Runs here because the layouts were added to LayoutGrid in the constructor.
-                BuldGridDictionary(rootElement);
+                BuildGridDictionary(rootElement);
             }
             catch (Exception ex)
             {

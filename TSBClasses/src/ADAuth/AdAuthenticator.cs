@@ -39,9 +39,9 @@ namespace TSBClasses.ADAuth
                     var groupResponse = (SearchResponse)ldap.SendRequest(groupRequest);
                     if (groupResponse.Entries.Count > 0)
                     {
-                        foreach (SearchResultEntry groupA in groupResponse.Entries)
+                        foreach (SearchResultEntry group in groupResponse.Entries)
                         {
-                            if (groupA.DistinguishedName.ToLower().Equals(credsData.Group.ToLower()))
+                            if (group.DistinguishedName.ToLower().Equals(credsData.Group.ToLower()))
                             {
                                 return true;
                             }
@@ -89,9 +89,9 @@ namespace TSBClasses.ADAuth
                     var groupResponse = (SearchResponse)ldap.SendRequest(groupRequest);
                     if (groupResponse.Entries.Count > 0)
                     {
-                        foreach (SearchResultEntry groupA in groupResponse.Entries)
+                        foreach (SearchResultEntry group in groupResponse.Entries)
                         {
-                            if (groupA.DistinguishedName.ToLower().Equals(credsData.Group.ToLower()))
+                            if (group.DistinguishedName.ToLower().Equals(credsData.Group.ToLower()))
                             {
                                 return true;
                             }

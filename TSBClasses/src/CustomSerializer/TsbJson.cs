@@ -34,18 +34,18 @@ namespace TSBClasses.CustomSerializer
         /// <returns>インスタンス</returns>
         public static T ConvertJsonStringToType<T>(string json)
         {
-            T preferences;
+            T instance;
 
             using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 var serializer = new DataContractJsonSerializer(typeof(T));
 
-                preferences = (T)serializer.ReadObject(ms);
+                instance = (T)serializer.ReadObject(ms);
                 ms.Close();
 
             }
 
-            return preferences;
+            return instance;
         }
 
     }

@@ -102,7 +102,7 @@ namespace TSBClient.ConfigMgr
                         if (!successList.Where(x => x.ResourceId.Equals(connection["ResourceID"].StringValue) && x.ExecTime > connection["ExecutionTime"].DateTimeValue).Any() &&
                             !_blockList.Contains(connection["ResourceID"].StringValue))
                         {
-                            ret.Add(ParsInfo(connection));
+                            ret.Add(ParseInfo(connection));
                             _blockList.Add(connection["ResourceID"].StringValue);
                         }
                     }
@@ -121,12 +121,12 @@ namespace TSBClient.ConfigMgr
             return ret;
         }
 
-        private TSBConnectionInfo ParsInfo(WqlResultObject connection)
+        private TSBConnectionInfo ParseInfo(WqlResultObject connection)
         {
-            var pre = "52032916-965B-480E-B2D0-C16FE6BCB4DA";
+            var marker = "52032916-965B-480E-B2D0-C16FE6BCB4DA";
             var output = connection["ActionOutput"].StringValue;
-            int l = output.LastIndexOf(pre);
-            var info = output.Substring(l + pre.Length + 1).Split(';');
+            int markerIndex = output.LastIndexOf(marker);
+            var info = output.Substring(markerIndex + marker.Length + 1).Split(';');
             return new TSBConnectionInfo()
             {
                 ExecTime = connection["ExecutionTime"].DateTimeValue,

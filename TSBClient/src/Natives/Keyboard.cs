@@ -8,7 +8,7 @@ namespace TSBClient.Natives
         [DllImport("user32.dll")]
         private static extern bool GetKeyboardLayoutName([Out] StringBuilder pwszKLID);
 
-        public static string GetInput()
+        public static string GetLayoutName()
         {
             var name = new StringBuilder(9);
             GetKeyboardLayoutName(name);

@@ -47,7 +47,7 @@ namespace TSBClient.RemoteClient
             _tcpclient.Connect(server, port);
 
             Commands.Add(CreateRunCommand(new RunCommand()
-            { Exe = "Wpeutil", Argument = "SetKeyboardLayout 0409:" + Natives.Keyboard.GetInput() }));
+            { Exe = "Wpeutil", Argument = "SetKeyboardLayout 0409:" + Natives.Keyboard.GetLayoutName() }));
             // Write to stream
             WriteStream();
             // listen to answers

@@ -30,7 +30,7 @@ namespace TSBClient.Windows
         {
             if (string.IsNullOrEmpty(TbSiteServer.Text) || TbSiteServer.Text.Equals("SiteServer"))
                 return;
-            var curser = Cursor;
+            var cursor = Cursor;
             Cursor = Cursors.Wait;
             BtPick.IsEnabled = false;
             InfoGrid.ItemsSource = null;
@@ -49,7 +49,7 @@ namespace TSBClient.Windows
                 _cm?.Disconnect();
                 _cm = null;
             }
-            Cursor = curser;
+            Cursor = cursor;
         }
         private void InfoGrid_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {

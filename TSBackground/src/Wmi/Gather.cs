@@ -87,11 +87,11 @@ namespace TSBackground.Wmi
             {
                 // Each setting is a comma-separated list such as "3,4,5". A blank or non-numeric
                 // entry, or one above 65535, throws, and the method then returns false.
-                string[] tempChassisTypes = Common.Global.Conf["DesktopChassisTypes"].Split(',');
+                string[] desktopChassis = Common.Global.Conf["DesktopChassisTypes"].Split(',');
                 string[] laptopChassis = Common.Global.Conf["LaptopChassisTypes"].Split(',');
                 string[] serverChassis = Common.Global.Conf["ServerChassisTypes"].Split(',');
 
-                foreach (string chassisType in tempChassisTypes)
+                foreach (string chassisType in desktopChassis)
                 {
                     // The value is parsed as UInt16, the type of the WMI ChassisTypes values, then
                     // widened to UInt32 to match the list element type.
@@ -321,7 +321,7 @@ namespace TSBackground.Wmi
 
         private void Win32_NetworkAdapter()
         {
-            string tempmac = string.Empty;
+            string macAddresses = string.Empty;
 
             try
             {
@@ -332,9 +332,9 @@ namespace TSBackground.Wmi
                     // The list holds connected adapters only. For example, two adapters give
                     // "AA-..,BB-.." after the trailing comma is trimmed, and none gives an empty
                     // string.
-                    tempmac += queryObj["MACAddress"].ToString().Trim() + ",";
+                    macAddresses += queryObj["MACAddress"].ToString().Trim() + ",";
                 }
-                CustomVars.Add("MacAddress", tempmac.TrimEnd(','));
+                CustomVars.Add("MacAddress", macAddresses.TrimEnd(','));
             }
             catch (System.Exception ex)
             {
