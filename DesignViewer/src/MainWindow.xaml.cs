@@ -43,7 +43,7 @@ namespace DesignViewer
         protected virtual double OnCoerceScaleValue(double value)
         {
             if (double.IsNaN(value))
-                return 1.0f;
+                return 1.0;
 
             // The floor keeps the view from collapsing on a tiny window. For example, a height of
             // 50 gives 50/580 ≈ 0.086, which is raised to 0.1.
@@ -182,15 +182,6 @@ namespace DesignViewer
             FrameworkElement loadedGrid = System.Windows.LogicalTreeHelper.FindLogicalNode(MainGrid, "LayoutGrid") as FrameworkElement;
 
             BuildGridDictionary(loadedGrid);
-            CheckBox progressbox = new CheckBox()
-            {
-                Content = "Progress",
-                Margin = new Thickness(2),
-                FontSize = 10
-            };
-            progressbox.Checked += Box_Checked;
-            progressbox.Unchecked += Box_Unchecked;
-
             // This is added after the layout scan, and Add throws if a layout file already has a
             // grid named "Progress". Duplicate grid names across layout files throw the same way.
             _namedGrids.Add("Progress", ProgressUI);

@@ -8,11 +8,11 @@ namespace TSBClasses
         public MouseEventType MouseEventType { get; set; }
 
         /// <summary>
-        /// Normalized coordinate _horitzontal__ 0.0 .. 1.0
+        /// Normalized coordinate, horizontal, 0.0 .. 1.0
         /// </summary>
         public double XPos { get; set; }
         /// <summary>
-        /// Normalized coordinate _vertical__ 0.0 .. 1.0
+        /// Normalized coordinate, vertical, 0.0 .. 1.0
         /// </summary>
         public double YPos { get; set; }
         /// <summary>

@@ -453,7 +453,7 @@ namespace TSBackground
                         if (Global.TSVariables.ContainsKey("TSBStatus"))
                             status = Global.TSVariables["TSBStatus"].ToString().Trim();
                         else if (Global.Conf.ContainsKey("StartUpGrids"))
-                            status = Global.Conf["StartUpGrids"].ToString().Trim();
+                            status = Global.Conf["StartUpGrids"].Trim();
 
                         // Grids are switched only when the status text changes.
                         if (!string.IsNullOrEmpty(status) && !FirstSet && !status.Equals(OldStatus))

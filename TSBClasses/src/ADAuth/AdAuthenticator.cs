@@ -10,14 +10,13 @@ namespace TSBClasses.ADAuth
     {
         public static bool AuthenticateServer(CredsData credsData)
         {
-            bool SecureSocketLayer = false;
             LdapConnection ldap = null;
 
             try
             {
                 ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
                 {
-                    SessionOptions = { SecureSocketLayer = SecureSocketLayer },
+                    SessionOptions = { SecureSocketLayer = false },
                     AuthType = AuthType.Negotiate,
                     Credential = new NetworkCredential(credsData.UserName, credsData.Password, credsData.LogonDomain)
                 };
@@ -61,14 +60,13 @@ namespace TSBClasses.ADAuth
 
         public static bool AuthenticateClient(CredsData credsData)
         {
-            bool SecureSocketLayer = false;
             LdapConnection ldap = null;
 
             try
             {
                 ldap = new LdapConnection(new LdapDirectoryIdentifier(GetDCFromDN(credsData.Group)))
                 {
-                    SessionOptions = { SecureSocketLayer = SecureSocketLayer },
+                    SessionOptions = { SecureSocketLayer = false },
                     AuthType = AuthType.Negotiate
                 };
 
@@ -117,7 +115,7 @@ namespace TSBClasses.ADAuth
 
         private static string GetRootFromDN(string dn)
         {
-            return dn.Split(',').Where(i => i.Contains("DC=")).Select(i => i).ToList().Aggregate((a, b) => a + "," + b);
+            return dn.Split(',').Where(i => i.Contains("DC=")).ToList().Aggregate((a, b) => a + "," + b);
         }
 
         private static string EscapeLdapFilterValue(string value)

@@ -33,16 +33,8 @@ namespace TSBClient.ConfigMgr
 
         public ConfigMgrManager(string provider)
         {
-            try
-            {
-                _con = new WqlConnectionManager();
-                _con.Connect(provider);
-            }
-            catch
-            {
-                // A manager without a connection can run no query: the caller gets the connect error.
-                throw;
-            }
+            _con = new WqlConnectionManager();
+            _con.Connect(provider);
         }
 
         public void Disconnect()

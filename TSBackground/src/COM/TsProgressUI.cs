@@ -377,7 +377,7 @@ namespace TSBackground.COM
 
             // Only type 1 marks an error dialog as shown, and any other type clears the mark
             // again.
-            _hasShownErrorDialog = uType == 1 ? true : false;
+            _hasShownErrorDialog = uType == 1;
         }
 
         private void Summary_Closed(object sender, EventArgs e)

@@ -73,8 +73,6 @@ namespace TSBackground.Wmi
             Win32_EncryptableVolume();
 
             SetTSvariables();
-
-            return;
         }
 
         /// <summary>
